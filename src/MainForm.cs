@@ -156,7 +156,7 @@ namespace Basic_Control_Demo
                 bool NoMorePorts = false;
                 string[] ports = SerialPort.GetPortNames();
 
-                StatusLabel.Text = ports.Length.ToString() + "ports found...";
+                StatusLabel.Text = ports.Length.ToString() + " ports found...";
                 this.Refresh();
 
                 // Ports are tried in the order GetPortNames returns them, stopping at the first
