@@ -53,9 +53,13 @@ namespace Tests
         public void NoBrick()
         {
             using (Boxes boxes = new Boxes())
+            using (System.Windows.Forms.Timer stillOpen = new System.Windows.Forms.Timer { Interval = 15000 })
             {
-                // The program's own start: it returns once the box is answered.
+                // The program's own start: it returns once the box is answered, or is closed here to fail.
+                stillOpen.Tick += (sender, e) => { stillOpen.Stop(); Application.OpenForms[0].Close(); };
+                stillOpen.Start();
                 typeof(MainForm).Assembly.EntryPoint.Invoke(null, null);
+                Assert.True(stillOpen.Enabled, "the program did not exit after OK");
                 Assert.Equal(new[] { "Could not connect to nxt. Please check your nxt is turned on and bluetooth com ports are setup." }, boxes);
             }
         }
