@@ -297,12 +297,12 @@ namespace Basic_Control_Demo
             {
                 NxtUltrasonicSensor TempSensor = (NxtUltrasonicSensor)polledItem;
                 int? Distance = TempSensor.DistanceCm == null ? null : (int?)TempSensor.DistanceCm;
-                // After the first display, the label is updated only for a non-null distance that
-                // differs from the last one shown.
+                // After the first distance is shown, the label is updated only for a non-null
+                // distance that differs from the last one shown.
                 if ((Distance.HasValue && Distance != Sensor3LastValue) || (Sensor3Set == false))
                 {
-                    Sensor3Set = true;
                     Sensor3LastValue = (int)Distance;
+                    Sensor3Set = true;
                     this.SetLabelText("Sensor 3 : " + Distance.ToString(), Sensor3Label);
                 }
 

@@ -513,8 +513,10 @@ namespace Basic_Control_Demo
             }
             else {
                 // The steering motor runs for a limited tacho count of 5 × TurnRatio, so ratio 75
-                // gives 375. Left and right use opposite power signs.
-                AuxMotor.Run((sbyte)(AuxHalf ? (state.AuxPower / 2) : state.AuxPower), (uint)(5 * state.TurnRatio)); 
+                // gives 375. Left and right use opposite power signs. Ratio 0 means no steer, and
+                // is skipped because a tacho limit of 0 would mean run without limit.
+                if (state.TurnRatio != 0)
+                    AuxMotor.Run((sbyte)(AuxHalf ? (state.AuxPower / 2) : state.AuxPower), (uint)(5 * state.TurnRatio)); 
                 MotorPair.Run((sbyte)(DriveHalf ? (state.DrivePower / 2) : state.DrivePower), 0, 0);
             }
         }
@@ -559,7 +561,8 @@ namespace Basic_Control_Demo
             else {
                 // This is the negated aux power, opposite to the left turn, with the same tacho
                 // limit.
-                AuxMotor.Run((sbyte)-(AuxHalf ? (state.AuxPower / 2) : state.AuxPower), (uint)(5 * state.TurnRatio));
+                if (state.TurnRatio != 0)
+                    AuxMotor.Run((sbyte)-(AuxHalf ? (state.AuxPower / 2) : state.AuxPower), (uint)(5 * state.TurnRatio));
                 MotorPair.Run((sbyte)(DriveHalf ? (state.DrivePower / 2) : state.DrivePower), 0, 0);
             }
         }
@@ -639,7 +642,8 @@ namespace Basic_Control_Demo
                 // The steering motor is not braked. It is run back the same 5 × TurnRatio count in
                 // the opposite direction to a left turn, to undo the steer. The halving in effect
                 // at release decides its power.
-                AuxMotor.Run((sbyte)-(AuxHalf ? (CurrentState.AuxPower / 2) : CurrentState.AuxPower), (uint)(5 * CurrentState.TurnRatio));
+                if (CurrentState.TurnRatio != 0)
+                    AuxMotor.Run((sbyte)-(AuxHalf ? (CurrentState.AuxPower / 2) : CurrentState.AuxPower), (uint)(5 * CurrentState.TurnRatio));
                 MotorPair.Brake();
                 MotorPair.ResetMotorPosition(true);
             }
@@ -685,7 +689,8 @@ namespace Basic_Control_Demo
             }
             else {
                 // This undoes a right turn: positive aux power over the same tacho count.
-                AuxMotor.Run((sbyte)(AuxHalf ? (CurrentState.AuxPower / 2) : CurrentState.AuxPower), (uint)(5 * CurrentState.TurnRatio));
+                if (CurrentState.TurnRatio != 0)
+                    AuxMotor.Run((sbyte)(AuxHalf ? (CurrentState.AuxPower / 2) : CurrentState.AuxPower), (uint)(5 * CurrentState.TurnRatio));
                 MotorPair.Brake();
                 MotorPair.ResetMotorPosition(true);
             }

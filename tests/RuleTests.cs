@@ -77,6 +77,11 @@ namespace Tests
                     new[] { Run("A", -75, "speed", 0, 375) }.Concat(PairStops("B", "C")).ToArray());
                 app.Hold(brick, "DriveRButton", new[] { Run("A", -75, "speed", 0, 375), Run("B", 75, "sync"), Run("C", 75, "sync") },
                     new[] { Run("A", 75, "speed", 0, 375) }.Concat(PairStops("B", "C")).ToArray());
+
+                // Ratio 0 is no steer: the aux motor must not run, as tacho limit 0 is no limit.
+                Ui.Find<NumericUpDown>(app.Form, "TurnRatioBox").Value = 0;
+                app.Hold(brick, "DriveLButton", new[] { Run("B", 75, "sync"), Run("C", 75, "sync") }, PairStops("B", "C"));
+                app.Hold(brick, "DriveRButton", new[] { Run("B", 75, "sync"), Run("C", 75, "sync") }, PairStops("B", "C"));
             }
         }
 
