@@ -175,15 +175,15 @@ namespace Basic_Control_Demo
                         GlobalVariables.TheNxt.Sensor3 = new NxtUltrasonicSensor();
                         GlobalVariables.TheNxt.Sensor4 = new NxtNoSensor();
 
-                        ((NxtPollable)GlobalVariables.TheNxt.Sensor1).OnPolled += new Polled(Sensor1_OnPolled);
-                        ((NxtPollable)GlobalVariables.TheNxt.Sensor2).OnPolled += new Polled(Sensor2_OnPolled);
-                        ((NxtPollable)GlobalVariables.TheNxt.Sensor3).OnPolled += new Polled(Sensor3_OnPolled);
-                        ((NxtPollable)GlobalVariables.TheNxt.Sensor4).OnPolled += new Polled(Sensor4_OnPolled);
+                        GlobalVariables.TheNxt.Sensor1.OnPolled += new Polled(Sensor1_OnPolled);
+                        GlobalVariables.TheNxt.Sensor2.OnPolled += new Polled(Sensor2_OnPolled);
+                        GlobalVariables.TheNxt.Sensor3.OnPolled += new Polled(Sensor3_OnPolled);
+                        GlobalVariables.TheNxt.Sensor4.OnPolled += new Polled(Sensor4_OnPolled);
 
-                        ((NxtPollable)GlobalVariables.TheNxt.Sensor1).PollInterval = 1000;
-                        ((NxtPollable)GlobalVariables.TheNxt.Sensor2).PollInterval = 3000;
-                        ((NxtPollable)GlobalVariables.TheNxt.Sensor3).PollInterval = 5000;
-                        ((NxtPollable)GlobalVariables.TheNxt.Sensor4).PollInterval = 7000;
+                        GlobalVariables.TheNxt.Sensor1.PollInterval = 1000;
+                        GlobalVariables.TheNxt.Sensor2.PollInterval = 3000;
+                        GlobalVariables.TheNxt.Sensor3.PollInterval = 5000;
+                        GlobalVariables.TheNxt.Sensor4.PollInterval = 7000;
 
                         // A failed connect is caught here so the loop goes on to the next port
                         // instead of reaching the outer catch.
@@ -265,8 +265,8 @@ namespace Basic_Control_Demo
 
                 // The interval is switched only while it still equals its starting value of 1000,
                 // so this runs once, on the first poll.
-                if (((NxtPollable)GlobalVariables.TheNxt.Sensor1).PollInterval == 1000)
-                { ((NxtPollable)GlobalVariables.TheNxt.Sensor1).PollInterval = 100; }
+                if (GlobalVariables.TheNxt.Sensor1.PollInterval == 1000)
+                { GlobalVariables.TheNxt.Sensor1.PollInterval = 100; }
             }
             catch { this.SetLabelText("Sensor 1 : Error", Sensor1Label); }
         }
@@ -285,8 +285,8 @@ namespace Basic_Control_Demo
                     this.SetLabelText("Sensor 2 : " + IsPressed.ToString(), Sensor2Label);
                 }
 
-                if (((NxtPollable)GlobalVariables.TheNxt.Sensor2).PollInterval == 3000)
-                { ((NxtPollable)GlobalVariables.TheNxt.Sensor2).PollInterval = 100; }
+                if (GlobalVariables.TheNxt.Sensor2.PollInterval == 3000)
+                { GlobalVariables.TheNxt.Sensor2.PollInterval = 100; }
             }
             catch { this.SetLabelText("Sensor 2 : Error", Sensor2Label); }
         }
@@ -306,8 +306,8 @@ namespace Basic_Control_Demo
                     this.SetLabelText("Sensor 3 : " + Distance.ToString(), Sensor3Label);
                 }
 
-                if (((NxtPollable)GlobalVariables.TheNxt.Sensor3).PollInterval == 5000)
-                { ((NxtPollable)GlobalVariables.TheNxt.Sensor3).PollInterval = 100; }
+                if (GlobalVariables.TheNxt.Sensor3.PollInterval == 5000)
+                { GlobalVariables.TheNxt.Sensor3.PollInterval = 100; }
             }
             catch { this.SetLabelText("Sensor 3 : Error", Sensor3Label); }
         }
