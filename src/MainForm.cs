@@ -296,7 +296,7 @@ namespace Basic_Control_Demo
             try
             {
                 NxtUltrasonicSensor TempSensor = (NxtUltrasonicSensor)polledItem;
-                int? Distance = TempSensor.DistanceCm == null ? null : (int?)TempSensor.DistanceCm;
+                int? Distance = TempSensor.DistanceCm;
                 // After the first distance is shown, the label is updated only for a non-null
                 // distance that differs from the last one shown.
                 if ((Distance.HasValue && Distance != Sensor3LastValue) || (Sensor3Set == false))
